@@ -7,10 +7,10 @@ using System.Collections.Generic;
 /// </summary>
 public class ECBehaviorCache
 {
-    private const int CachedTypeCount = 8;
+    private const int CachedTypeCount = 14;
 
     /// <summary>
-    /// Entry order must match BehaviorType values 0 to 7; a zero means that type is never pooled.
+    /// Entry order must match BehaviorType values 0 to 13; a zero means that type is never pooled.
     /// </summary>
     private static int[] MaxCacheNum = {
 		100,		//Move 当前项目中最多的行为是Move，流程的序号紧跟Idle,通过序号加数组索引的方式获取流程
@@ -20,7 +20,13 @@ public class ECBehaviorCache
 		0,			//Knockdown,
 		0,			//Push
 		0,			//DragToPos
-		0 			//Fly
+		0,			//Fly
+		2,			//Turn
+		2,			//Jump
+		2,			//HPMove
+		2,			//HPJoystickMove
+		0,			//HPArcMove
+		0			//HPAutoMove
 	};
 
     public static ECBehaviorCache Instance = new ECBehaviorCache();
@@ -42,7 +48,7 @@ public class ECBehaviorCache
 
     public ECBehavior GetBehavior(BehaviorType tp)
     {
-        // Type values outside 0 to 7 throw an index exception.
+        // Type values outside 0 to 13 throw an index exception.
         LinkedList<ECBehavior> cache = m_cache[(int)tp];
         if (cache.Count == 0)
         {

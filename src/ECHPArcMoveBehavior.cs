@@ -50,6 +50,7 @@ public class ECHPArcMoveBehavior : ECHPBehavior
         m_ftime = angle * (pos - vO).magnitude / s;
         // Angular velocity is speed over radius, in radians per second.
         m_fAngularVelocity = ((cross.y > 0) ? 1 : -1) * s / (pos - vO).magnitude;
+        m_vDir = Vector3.Normalize(Vector3.Cross(Vector3.up, pos - vO) * m_fAngularVelocity);
 
         SyncPushMoveToServer(false);
         m_bSync = false;
@@ -98,6 +99,7 @@ public class ECHPArcMoveBehavior : ECHPBehavior
         if (vDir != Vector3.zero)
         {
             m_Trans.forward = vDir;
+            m_vDir = vDir;
         }
 
         if (bTurned || ECHostComponentInfo.m_fSyncPushMoveTimer > 0.5f || m_bSync)

@@ -239,6 +239,7 @@ public class ECHPAutoMoveBehavior : ECHPBehavior
         if (!bCanMove)
         {
             SyncPushMoveToServer(true);
+            m_bFinished = true;
             return true;
         }
 

@@ -12,7 +12,7 @@ public class ECHPJoystickMoveBehavior : ECHPBehavior
     private bool m_bSync;
     private ECHPJoystickMoveBehavior()
     {
-        m_Type = ECBehavior.BehaviorType.HPJoystickMove;
+        m_Type = BehaviorType.HPJoystickMove;
     }
 	
 	public static ECHPJoystickMoveBehavior Create()
@@ -27,7 +27,7 @@ public class ECHPJoystickMoveBehavior : ECHPBehavior
         return Ret;
     }
 	
-	public void SetData(ECBehavior.BehaviorSubType eSubType, float fFreefallDur, FlyUpDown eFlyUpDown, float s, OnBehaviorFinsh onFinish, bool isSkillMove = false)
+	public void SetData(BehaviorSubType eSubType, float fFreefallDur, FlyUpDown eFlyUpDown, float s, OnBehaviorFinsh onFinish, bool isSkillMove = false)
     {
         if(m_Trans == null) return;
         if (m_eSubType != eSubType)
@@ -88,6 +88,7 @@ public class ECHPJoystickMoveBehavior : ECHPBehavior
         // Flattening before combining keeps a tilted camera from adding vertical motion to ground
         // movement.
         camFwd.y = 0.0f;
+        camFwd.Normalize();
         Vector3 camRight = cam.transform.right;
         camRight.y = 0.0f;
         camRight.Normalize();
@@ -124,7 +125,7 @@ public class ECHPJoystickMoveBehavior : ECHPBehavior
             moveDirNorH.Normalize();
         }
 
-        CheckSetTurnDir(moveDirNor);
+        CheckSetTurnDir(moveDirNorH);
         if (m_eSubType == BehaviorSubType.StartFly || m_eSubType == BehaviorSubType.Flying)
         {
             SetHostDirAndUp_FlyPush(moveDirNor, dt);

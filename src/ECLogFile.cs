@@ -29,6 +29,7 @@ public static class ECLogFile
         s_path = Path.Combine(Application.persistentDataPath, "game.log");
         Directory.CreateDirectory(Path.GetDirectoryName(s_path));
         File.WriteAllText(s_path, string.Empty);
+        Debug.Log("log file: " + s_path);
     }
 
     public static void Write(ECLogLevel level, string message)

@@ -17,8 +17,7 @@ public class ECMall
     /// </summary>
     private Dictionary<int, ECMallItem> ItemMap = new Dictionary<int, ECMallItem>();
     /// <summary>
-    /// Never cleared by LoadMallData, unlike ItemMap, so loading twice appends every catalog a
-    /// second time.
+    /// Cleared by LoadMallData like ItemMap, so loading again gives the same lists.
     /// </summary>
     private List<ECMallCatalog>         CatalogList = new List<ECMallCatalog>();
 
@@ -65,6 +64,7 @@ public class ECMall
         const string strMallFile = "Configs/malldata.xml";
 
         ItemMap.Clear();
+        CatalogList.Clear();
 		string sText = AFileWrapper.af_ReadAllText(strMallFile);
 
         SecurityParser SP = new SecurityParser();

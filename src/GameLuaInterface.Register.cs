@@ -19,14 +19,17 @@ public partial class GameLuaInterface
     /// <summary>Publishes every Lua callback of this class as a Lua global under its own name.</summary>
     public static void Register(IntPtr L)
     {
+        int count = 0;
         foreach (MethodInfo m in typeof(GameLuaInterface).GetMethods(BindingFlags.Public | BindingFlags.Static))
         {
             if (m.IsDefined(typeof(MonoPInvokeCallbackAttribute), false))
             {
                 LuaDLL.lua_pushstdcallcfunction(L, (LuaCSFunction)Delegate.CreateDelegate(typeof(LuaCSFunction), m));
                 LuaDLL.lua_setglobal(L, m.Name);
+                ++count;
             }
         }
+        Debug.Log("GameLuaInterface: " + count + " Lua functions");
     }
 }
 

@@ -50,7 +50,11 @@ public class GameUpdateManager
     {
         GameObject panelObj = NGUITools.AddChild(GUIRoot.GetUIRootObj(), Resources.Load("ui/prefab/panel_update") as GameObject);
         UIPanelUpdate panel = panelObj.GetComponent<UIPanelUpdate>();
-        if (!EntryPoint.Instance.NoProgramUpdate)
+        if (EntryPoint.Instance.NoProgramUpdate)
+        {
+            Debug.Log("program update: off");
+        }
+        else
         {
             ReturnTuple<ProgramUpdate.ProgramsUpdateRetcode> dirResult = new ReturnTuple<ProgramUpdate.ProgramsUpdateRetcode>();
             foreach (object e in ProgramUpdate.GetDirInfoCoroutine(panel, dirResult))

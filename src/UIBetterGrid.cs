@@ -477,6 +477,7 @@ public class UIBetterGrid : MonoBehaviour {
 
     protected virtual void UpdateItem (Transform item, int index) {            
         if(onInitializeItem!=null){
+            onInitializeItem(item.gameObject, index, index);
         }
     }
 }

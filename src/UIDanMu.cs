@@ -357,6 +357,7 @@ public class UIDanMu : MonoBehaviour {
 
 					go.SetActive(false);
 					cacheObj.Add(go);
+					maxCount --;
 				}
 				l.Clear();
 			}

@@ -80,6 +80,8 @@ public static class GameStart
         ep.WriteLogFile = bool.Parse(s["WriteLogFile"]);
         ep.WriteLogLevel = (ECLogLevel)Enum.Parse(typeof(ECLogLevel), s["WriteLogLevel"]);
         ep.DebugFlag = bool.Parse(s["DebugFlag"]);
+        ep.SepFile = bool.Parse(s["SepFile"]);
+        ep.NoProgramUpdate = bool.Parse(s["NoProgramUpdate"]);
         go.SetActive(true);
         return ep;
     }

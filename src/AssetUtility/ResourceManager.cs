@@ -83,7 +83,7 @@ namespace AssetUtility
                 MainThreadTask.Run(delegate() { Deliver(path, bytes, callback, true); });
                 return;
             }
-            callback(bytes != null ? CreateAsset(path, bytes) : LoadResource(path));
+            callback(bytes != null ? CreateAsset(path, bytes) : null);
         }
 
         public static void AddDonotReleaseOrResolveDepResPath(string path)

@@ -105,7 +105,9 @@ namespace UnityEngine
 
         public bool LoadImage(byte[] data)
         {
-            using (SKBitmap bmp = SKBitmap.Decode(data))
+            using (SKData skdata = SKData.CreateCopy(data))
+            using (SKCodec codec = SKCodec.Create(skdata))
+            using (SKBitmap bmp = codec == null ? null : SKBitmap.Decode(codec))
             {
                 if (bmp == null)
                 {

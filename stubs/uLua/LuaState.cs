@@ -95,6 +95,7 @@ namespace LuaInterface
             {
                 t.GetMethod("SetMtLink", BindingFlags.Public | BindingFlags.Static).Invoke(null, new object[] { L });
             }
+            UnityEngine.Debug.Log("Lua bindings: " + bindings.Count + " classes");
         }
 
         public void Dispose()

@@ -11,13 +11,16 @@ using Xunit;
 
 /// <summary>
 /// One game per test process, started the way the start program starts it (in-process, frames
-/// unpaced, LuaPath at tests/lua, no program update, loose files).
+/// unpaced, LuaPath at tests/lua, no program update, loose files), talking to a game-server
+/// stand-in that sends tests/data/packets.txt and whose printed lines collect in ServerLog.
 /// </summary>
 public static class Game
 {
     public static readonly string Dir = AppContext.BaseDirectory;
     public static readonly List<string> Log = new List<string>();
+    public static readonly List<string> ServerLog = new List<string>();
     static EntryPoint s_entry;
+    static Process s_server;
 
     public static EntryPoint Entry
     {
@@ -26,7 +29,19 @@ public static class Game
             if (s_entry == null)
             {
                 Application.logMessageReceived += (m, st, t) => { lock (Log) Log.Add(m); };
+                int port;
+                s_server = Server(out port, "game", "--port", "0", "--packets", Path.Combine(Dir, "data", "packets.txt"));
+                new System.Threading.Thread(() =>
+                {
+                    string line;
+                    while ((line = s_server.StandardOutput.ReadLine()) != null)
+                    {
+                        lock (ServerLog) ServerLog.Add(line);
+                    }
+                }) { IsBackground = true }.Start();
+                AppDomain.CurrentDomain.ProcessExit += (o, e) => s_server.Kill();
                 s_entry = GameStart.Boot(GameStart.LoadSettings(GameStart.DefaultSettingsFile, new[] {
+                    "ServerIP=localhost", "ServerPort=" + port,
                     "LuaPath=" + Path.Combine(Dir, "lua"), "Paced=false", "SepFile=true", "NoProgramUpdate=true",
                     "PersistentDataPath=" + Path.Combine(Path.GetTempPath(), "gameclient-tests") }));
                 Frames(300);
@@ -94,8 +109,8 @@ public static class Game
         }
     }
 
-    /// <summary>Starts a server stand-in; returns the process once it prints its listening line.</summary>
-    public static Process Server(params string[] args)
+    /// <summary>Starts a server stand-in (give it "--port", "0"); returns it once it listens, and its port.</summary>
+    public static Process Server(out int port, params string[] args)
     {
         ProcessStartInfo psi = new ProcessStartInfo("dotnet");
         psi.ArgumentList.Add(Path.Combine(Dir, "servers.dll"));
@@ -107,6 +122,7 @@ public static class Game
         Process p = Process.Start(psi);
         string line = p.StandardOutput.ReadLine();
         Assert.Contains("listening", line);
+        port = int.Parse(line.Substring(line.LastIndexOf(':') + 1));
         return p;
     }
 }

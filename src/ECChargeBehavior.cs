@@ -29,6 +29,7 @@ public class ECChargeBehavior : ECBehavior
             UnityEngine.Debug.LogWarning("Move time can not be 0 !!!!");
             return;
         }
+        m_onFinish = onFinish;
         vDest.y = vDest.y + 50.0f;      //抬高后取支撑面高度，防止有些地面是斜面 导致服务器客户端高度不同步
         vDest.y = ECUtility.GetSupportPlaneHeight(vDest);
         _Destination = vDest;

@@ -269,7 +269,7 @@ public class ECHPBehavior : ECBehavior
         float ftimePlayed = ECHostComponentInfo.m_fSyncPushMoveTimer;
         // Rounded up to whole milliseconds; the cast to ushort wraps beyond 65535 ms, about 65
         // seconds.
-        ushort nMoveUseTime = (ushort)UnityEngine.Mathf.Ceil(ftimePlayed * 1000); // milliseconds
+        ushort nMoveUseTime = (ushort)(int)UnityEngine.Mathf.Ceil(ftimePlayed * 1000); // milliseconds
         float fSpeedSample = m_fSpeed;
         // A zero last-sync position is treated as no earlier sample, so only the set speed is
         // sent.

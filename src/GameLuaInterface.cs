@@ -108,7 +108,7 @@ public partial class GameLuaInterface{
 	public static int GetServerSendTime(IntPtr L){
 		
 		double param1 = LuaInterface.LuaDLL.lua_tonumber(L, 1);
-		ushort setServerTimeEpoch = (ushort)(ECTimeManager.GetMillisecondsFromEpoch() + param1);
+		ushort setServerTimeEpoch = (ushort)(long)(ECTimeManager.GetMillisecondsFromEpoch() + param1);
 		// The mask keeps the low 16 bits of the time since start, matching the 16-bit width of the
 		// first value, so both fit in a ushort field.
 		ushort deltaServerStart = (ushort)((long)ECTimeManager.GetMillisecondsFromStart() & 0xFFFF);

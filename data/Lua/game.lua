@@ -11,10 +11,12 @@ function SetCreateConsole(create)
 end
 
 function GetGameDataSendFilter()
+    print("GetGameDataSendFilter")
     return {}
 end
 
 function GetDontReleaseResPath()
+    print("GetDontReleaseResPath")
     return {}
 end
 

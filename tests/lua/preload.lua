@@ -2,6 +2,7 @@
 seen = {}
 calls = {}
 function record(name, ...) calls[#calls + 1] = { name, ... } end
+require "session"
 
 function SetUserName(user, password, ip, port) seen.user = { user, password, ip, port } end
 function SetCreateConsole(create) seen.console = create end

@@ -371,14 +371,12 @@ public class UICamera : MonoBehaviour
     }
 }
 
-/// <summary>Turns messages sent to its object (OnClick, OnPress) into delegate calls.</summary>
+/// <summary>Turns OnClick messages sent to its object into delegate calls.</summary>
 public class UIEventListener : MonoBehaviour
 {
     public delegate void VoidDelegate(GameObject go);
-    public delegate void BoolDelegate(GameObject go, bool state);
 
     public VoidDelegate onClick;
-    public BoolDelegate onPress;
 
     public static UIEventListener Get(GameObject go)
     {
@@ -391,14 +389,6 @@ public class UIEventListener : MonoBehaviour
         if (onClick != null)
         {
             onClick(gameObject);
-        }
-    }
-
-    void OnPress(bool isPressed)
-    {
-        if (onPress != null)
-        {
-            onPress(gameObject, isPressed);
         }
     }
 }
@@ -625,8 +615,6 @@ public class EventDelegate
 
     public EventDelegate(Callback call) { mCallback = call; }
 
-    public bool isValid { get { return mCallback != null; } }
-
     public bool Execute()
     {
         if (mCallback == null)
@@ -694,28 +682,15 @@ public class RealTime : MonoBehaviour
     }
 }
 
-/// <summary>A value in 0..1 with listeners told when it changes.</summary>
+/// <summary>A value in 0..1.</summary>
 public class UIProgressBar : MonoBehaviour
 {
-    public static UIProgressBar current;
-    public List<EventDelegate> onChange = new List<EventDelegate>();
     float mValue = 1f;
 
     public float value
     {
         get { return mValue; }
-        set
-        {
-            float v = Mathf.Clamp01(value);
-            if (v != mValue)
-            {
-                mValue = v;
-                UIProgressBar before = current;
-                current = this;
-                EventDelegate.Execute(onChange);
-                current = before;
-            }
-        }
+        set { mValue = Mathf.Clamp01(value); }
     }
 
     /// <summary>Nothing is drawn, so there is nothing to bring up to date.</summary>

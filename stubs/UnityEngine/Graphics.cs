@@ -126,7 +126,6 @@ namespace UnityEngine
             return true;
         }
 
-        public byte[] EncodeToPNG() { return Encode(SKEncodedImageFormat.Png, 100); }
         public byte[] EncodeToJPG(int quality = 75) { return Encode(SKEncodedImageFormat.Jpeg, quality); }
 
         byte[] Encode(SKEncodedImageFormat fmt, int quality)
@@ -200,7 +199,6 @@ namespace UnityEngine
         public int[] triangles = new int[0];
         public Vector2[] uv = new Vector2[0];
         public Vector2[] uv2 = new Vector2[0];
-        public int vertexCount { get { return vertices.Length; } }
         public void Clear()
         {
             vertices = new Vector3[0];
@@ -266,8 +264,6 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float fieldOfView = 60f;
-        public float nearClipPlane = 0.3f;
-        public float farClipPlane = 1000f;
         public bool orthographic;
         public float orthographicSize = 5f;
         public int cullingMask = -1;

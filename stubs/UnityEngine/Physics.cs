@@ -52,7 +52,6 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled = true;
-        public bool isTrigger;
         internal virtual bool Raycast(Ray ray, float maxDistance, out RaycastHit hit)
         {
             hit = new RaycastHit();

@@ -47,14 +47,6 @@ namespace UnityEngine
             Player.Advance(co);
             return co;
         }
-        public void StopCoroutine(Coroutine co)
-        {
-            if (co != null)
-            {
-                co.m_done = true;
-                m_coroutines.Remove(co);
-            }
-        }
         public void StopAllCoroutines()
         {
             foreach (Coroutine co in m_coroutines)

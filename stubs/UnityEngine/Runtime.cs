@@ -107,29 +107,17 @@ namespace UnityEngine
         Home = 278, End = 279, Menu = 319, Mouse0 = 323
     }
 
-    public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3, Canceled = 4 }
-
-    public struct Touch
-    {
-        public int fingerId;
-        public Vector2 position;
-        public TouchPhase phase;
-    }
-
     /// <summary>Keys, mouse and touches a caller sets; the frame loop clears the per-frame edges.</summary>
     public static class Input
     {
         static readonly HashSet<KeyCode> s_held = new HashSet<KeyCode>(), s_down = new HashSet<KeyCode>(), s_up = new HashSet<KeyCode>();
-        static readonly List<Touch> s_touches = new List<Touch>();
         static readonly bool[] s_mouse = new bool[3];
         public static Vector3 mousePosition;
 
-        public static bool GetKey(KeyCode k) { return s_held.Contains(k); }
         public static bool GetKeyDown(KeyCode k) { return s_down.Contains(k); }
         public static bool GetKeyUp(KeyCode k) { return s_up.Contains(k); }
         public static bool GetMouseButton(int b) { return s_mouse[b]; }
-        public static int touchCount { get { return s_touches.Count; } }
-        public static Touch GetTouch(int i) { return s_touches[i]; }
+        public static int touchCount;
 
         /// <summary>Presses (true) or releases (false) a key before the next frame.</summary>
         public static void SetKey(KeyCode k, bool pressed)
@@ -144,11 +132,6 @@ namespace UnityEngine
             }
         }
         public static void SetMouseButton(int b, bool pressed) { s_mouse[b] = pressed; }
-        public static void SetTouches(params Touch[] touches)
-        {
-            s_touches.Clear();
-            s_touches.AddRange(touches);
-        }
         internal static void EndFrame()
         {
             s_down.Clear();

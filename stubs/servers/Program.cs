@@ -1,7 +1,7 @@
 // Stand-in for the game's directory server and game server, which are not rebuilt. It does only
 // enough to talk to the client: the directory server hands out a version XML and a server list,
-// the game server pushes canned game-data packets, prints the commands it receives and answers
-// keepalives. Both listen on 127.0.0.1 only. All integers on the wire are little-endian.
+// the game server pushes the game-data packets of the file it is given, prints the commands it
+// receives and answers keepalives. Both listen on 127.0.0.1 only. All integers on the wire are little-endian.
 
 using System;
 using System.Collections.Generic;

@@ -18,12 +18,10 @@ public static class ECUtility
     public static float s_fPlayerMoveExt = 0.3f;        // radius of the player's body for those casts
     public static float s_fLineCheckStep = 0.5f;        // spacing of walkable-map samples along a line
 
-    static readonly System.Diagnostics.Stopwatch s_clock = System.Diagnostics.Stopwatch.StartNew();
-
     /// <summary>Wall-clock seconds, counting while the game is paused.</summary>
     public static double GetTime()
     {
-        return s_clock.Elapsed.TotalSeconds;
+        return Time.realtimeSinceStartup;
     }
 
     /// <summary>Height of the terrain under pos, or fDefault where there is no terrain.</summary>

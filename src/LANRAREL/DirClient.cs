@@ -95,9 +95,9 @@ namespace LANRAREL
                 using (TcpClient client = Connect(address, port))
                 {
                     client.ReceiveTimeout = READ_TIMEOUT_MS;
-                    Stream stream = client.GetStream();
-                    version = ReadString(stream);
-                    serverList = ReadString(stream);
+                    BinaryReader br = new BinaryReader(client.GetStream());
+                    version = ReadString(br);
+                    serverList = ReadString(br);
                 }
             }
             catch (Exception e)
@@ -153,31 +153,19 @@ namespace LANRAREL
             throw last;
         }
 
-        private static string ReadString(Stream stream)
+        private static string ReadString(BinaryReader br)
         {
-            byte[] lenBytes = ReadExactly(stream, 4);
-            int len = lenBytes[0] | (lenBytes[1] << 8) | (lenBytes[2] << 16) | (lenBytes[3] << 24);
+            int len = br.ReadInt32();
             if (len < 0 || len > MAX_STRING_BYTES)
             {
                 throw new InvalidDataException("bad string length " + len);
             }
-            return Encoding.UTF8.GetString(ReadExactly(stream, len));
-        }
-
-        private static byte[] ReadExactly(Stream stream, int count)
-        {
-            byte[] buf = new byte[count];
-            int got = 0;
-            while (got < count)
+            byte[] bytes = br.ReadBytes(len);
+            if (bytes.Length != len)
             {
-                int n = stream.Read(buf, got, count - got);
-                if (n <= 0)
-                {
-                    throw new EndOfStreamException("connection closed after " + got + " of " + count + " bytes");
-                }
-                got += n;
+                throw new EndOfStreamException("connection closed after " + bytes.Length + " of " + len + " bytes");
             }
-            return buf;
+            return Encoding.UTF8.GetString(bytes);
         }
     }
 }

@@ -268,10 +268,14 @@ public static class ANativeRuntime
         InitEncodingConvertor();
     }
 
+    // The native side keeps these pointers, so the delegates are held here for the program's life.
+    private static Delegate_UnityLog s_UnityLog = UnityLog;
+    private static Delegate_UnityException s_UnityException = UnityException;
+
     private static void InitEncodingConvertor()
     {
-        exp_init_UnityLog(UnityLog);
-        exp_init_UnityException(UnityException);
+        exp_init_UnityLog(s_UnityLog);
+        exp_init_UnityException(s_UnityException);
     }
 
 

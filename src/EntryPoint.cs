@@ -522,9 +522,9 @@ public class EntryPoint : MonoBehaviour
         LuaDLL.lua_setfield(wLua.L.L, -2, "WriteLogLevel");
 
         // At this point the stack holds package, package.loaded and the new table; -2 is
-        // package.loaded, and the final pop removes package.
+        // package.loaded, and the final pop removes package.loaded and package.
         LuaDLL.lua_setfield(wLua.L.L, -2, "EntryPointConfig");
-        LuaDLL.lua_pop(wLua.L.L, 1);
+        LuaDLL.lua_pop(wLua.L.L, 2);
     }
 
     void SetupPath()
@@ -602,9 +602,12 @@ Debug.LogWarning("before exp_clear_luastate");
 
         wLua.L.RegisterCSFuncs();
 
-        AndroidJavaClass jclass = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-        var currentActivity = jclass.GetStatic<AndroidJavaObject>("currentActivity");
-        currentActivity.Call("InitFinish");
+        if (Application.platform == RuntimePlatform.Android)
+        {
+            AndroidJavaClass jclass = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+            var currentActivity = jclass.GetStatic<AndroidJavaObject>("currentActivity");
+            currentActivity.Call("InitFinish");
+        }
 Debug.LogWarning("JavaInitFinish");
 
         DontDestroyOnLoad(gameObject);

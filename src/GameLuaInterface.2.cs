@@ -98,9 +98,18 @@ public partial class GameLuaInterface {
 		UnityEngine.Object.Destroy(tex);
 		
 		//写入到文件中
-		using (var fout = File.Open(filename, FileMode.OpenOrCreate,FileAccess.Write))
+		bool saved = true;
+		try
 		{
-			fout.Write(data, 0, data.Length);
+			using (var fout = File.Open(filename, FileMode.Create,FileAccess.Write))
+			{
+				fout.Write(data, 0, data.Length);
+			}
+		}
+		catch(Exception e)
+		{
+			Debug.Log("ScreenShot exception:" + e.ToString());
+			saved = false;
 		}
 		
 		//回调到调用端
@@ -116,7 +125,7 @@ public partial class GameLuaInterface {
 		}
 		else
 		{
-			LuaDLL.lua_pushboolean(L, true);
+			LuaDLL.lua_pushboolean(L, saved);
 			LuaDLL.lua_pushstring(L,filename);
 			wLua.L.PCall(2,0);
 		}
@@ -130,10 +139,9 @@ public partial class GameLuaInterface {
 		int w = LuaDLL.lua_tointeger(L, 3);
 		int h = LuaDLL.lua_tointeger(L, 4);
 		int limit = LuaDLL.lua_tointeger(L, 5);
-		// The rectangle must have a positive size no larger than the screen. left and top must
-		// also be smaller than w and h.
-		if( left < 0 || top < 0 || w <= 0 || h <= 0 || left >= w || top >= h ||
-		    w > Screen.width || h > Screen.height )
+		// The rectangle must have a positive size and lie inside the screen.
+		if( left < 0 || top < 0 || w <= 0 || h <= 0 ||
+		    left + w > Screen.width || top + h > Screen.height )
 		{
 			LuaDLL.lua_pushstring(L,"ScreenShot: size params must valid number");
 			LuaDLL.lua_error(L);
@@ -184,7 +192,7 @@ public partial class GameLuaInterface {
 		string addr = se.Attributes["address"].ToString();
 		int port = Convert.ToInt32(se.Attributes["port"].ToString());
 		LANRAREL.DirClient.RequestInfo(addr, port);
-		return 1;
+		return 0;
 	}
 
 	[MonoPInvokeCallback(typeof(LuaCSFunction))]
@@ -348,25 +356,30 @@ public partial class GameLuaInterface {
 				try
 				{
 					//创建文件
-					FileStream fs = File.Open(filename, FileMode.Create);
-					if (fs == null)
+					using (FileStream fs = File.Open(filename, FileMode.Create))
 					{
-						//返回
-						success = false;
-                        Debug.Log("download failed to create file:" + filename);
-					}
-					else
-					{
-						//写入到文件
-						fs.Write(www.bytes, 0, www.bytes.Length);
-						//关闭
-						fs.Close();
+						if (fs == null)
+						{
+							//返回
+							success = false;
+							Debug.Log("download failed to create file:" + filename);
+						}
+						else
+						{
+							//写入到文件
+							fs.Write(www.bytes, 0, www.bytes.Length);
+							//关闭
+							fs.Close();
+						}
 					}
 				}
 				catch(Exception e)
 				{
                     Debug.Log("download exception:" + e.ToString());
 					success = false;
+					// The callback's first argument tells that the file was not saved.
+					LuaDLL.lua_pushboolean(L, false);
+					LuaDLL.lua_replace(L, -4);
 				}
                 var bytes = new ByteArray(www.bytes);
 				LuaStatic.addGameObject2Lua(L, bytes, "ByteArray");
@@ -400,6 +413,7 @@ public partial class GameLuaInterface {
 		
 		if(!LuaDLL.lua_isstring(L,2))
 		{
+			www.Dispose();
 			LuaDLL.lua_pushstring(L,"downLoadUrl: #2 param must be string");
 			LuaDLL.lua_error(L);
 			return 0;
@@ -409,6 +423,7 @@ public partial class GameLuaInterface {
 		
 		if (!LuaDLL.lua_isfunction(L, 3))
 		{
+			www.Dispose();
 			LuaDLL.lua_pushstring(L, "downLoadUrl: #3 param must be function");
 			LuaDLL.lua_error(L);
 			return 0;

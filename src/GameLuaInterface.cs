@@ -24,6 +24,7 @@ public partial class GameLuaInterface{
 		if(LuaInterface.LuaStatic.GetObj(goParam, out obj)){
 			go = (UnityEngine.GameObject)obj;
 		}else{
+			LuaInterface.LuaDLL.luaL_unref(L, LuaInterface.LuaIndexes.LUA_REGISTRYINDEX, refIndex);
 			LuaInterface.LuaStatic.traceback(L, "Lua traceback:");
 			LuaInterface.LuaDLL.lua_error(L);
 			
@@ -231,6 +232,8 @@ public partial class GameLuaInterface{
 		}
 	
 		System.DateTime startTime = System.DateTime.Now;
+		try
+		{
 		// A protocol in the filter list always goes to the generic Lua handler, even if a
 		// dedicated branch below exists for that ID. This check must stay first.
 		if (ECGameSession.GameDataSendFilterList.ContainsKey(protoID))
@@ -656,10 +659,13 @@ public partial class GameLuaInterface{
 			
 			wLua.L.Call(3);
 		}
-	
-		// The session object is released only after dispatch, so a Lua error thrown in a handler
-		// skips this release and the timing update.
-		LuaInterface.LuaStatic.RemoveGameObject(param1);
+		}
+		finally
+		{
+			// The session object is released after dispatch, also when a Lua handler raises an
+			// error; that error skips the timing update.
+			LuaInterface.LuaStatic.RemoveGameObject(param1);
+		}
 		if (m_bProtoStaticEnable)
 		{
 			// Elapsed milliseconds are accumulated per protocol. The entry was created above under

@@ -18,7 +18,11 @@ public class md5_t
 	}
 	public void unmarshal(BinaryReader br)
 	{
-		// ReadBytes may return fewer than 16 bytes at end of stream, but size() still reports 16.
+		// A stream that ends before sixteen bytes throws, as BinaryReader's other reads do.
 		data = br.ReadBytes(MD5_SIZE);
+		if (data.Length < MD5_SIZE)
+		{
+			throw new EndOfStreamException();
+		}
 	}
 }

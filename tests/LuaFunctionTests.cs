@@ -208,9 +208,12 @@ public class LuaFunctionTests
     public void ScreenShotSizes()
     {
         string small = Path.Combine(Tmp, "small.jpg"), limited = Path.Combine(Tmp, "limited.jpg");
-        Assert.Equal("true|true", Lua("return ScreenShot(10, 20, 200, 100, 400, '" + small + "', keep('small')), ScreenShot(0, 0, 1280, 720, 640, '" + limited + "', keep('limited'))"));
+        // A larger file already there is replaced whole: the file ends with the JPG's end marker.
+        File.WriteAllBytes(small, new byte[100000]);
+        Assert.Equal("true|true", Lua("return ScreenShot(300, 200, 200, 100, 400, '" + small + "', keep('small')), ScreenShot(0, 0, 1280, 720, 640, '" + limited + "', keep('limited'))"));
         Assert.Equal("true|" + small + " true|" + limited, Wait("small") + " " + Wait("limited"));
         Assert.Equal("200x100 RGBA(0.000, 0.000, 0.000, 1.000) 640x360 RGBA(0.000, 0.000, 0.000, 1.000)", Image(small) + " " + Image(limited));
+        Assert.Equal("FFD9", Convert.ToHexString(File.ReadAllBytes(small)[^2..]));
     }
 
     [Fact]
@@ -244,7 +247,7 @@ public class LuaFunctionTests
                 { h .. '7 must be bool', SetHudText, lf_bare, 'a', 'b', 1, 1, v, 0 }, { h .. '8 must be bool', SetHudText, lf_bare, 'a', 'b', 1, 1, v, true },
                 { t, SetHudText, lf_bare, 'a', 'b', 1, 1, v, true, false }, { t, AddECObjectComponent, {}, 5 }, { t, RawGetPosition, got },
                 { 'SetLightmaps: param 1 must be table', SetLightmaps, 5 }, { t, SetLightmaps, { 5 } },
-                { 'ScreenShot: size params must valid number', ScreenShot, 5, 0, 5, 5, 0, 'x', f },
+                { 'ScreenShot: size params must valid number', ScreenShot, 100, 0, 1200, 100, 0, 'x', f },
                 { 'ScreenShot: #6 param must be string', ScreenShot, 0, 0, 5, 5, 0, {}, f }, { 'ScreenShot: #7 param must be function', ScreenShot, 0, 0, 5, 5, 0, 'x' },
                 { 'ReadFileAllContent: #1 param must be string', ReadFileAllContent }, { 'downLoadUrl: #1 param must be string', downLoadUrl },
                 { 'downLoadUrl: #2 param must be string', downLoadUrl, 'file:///x' }, { 'downLoadUrl: #3 param must be function', downLoadUrl, 'file:///x', 'x' },

@@ -60,6 +60,7 @@ namespace LuaInterface
         [DllImport(LIB)] public static extern void lua_pushvalue(IntPtr L, int idx);
         [DllImport(LIB)] public static extern void lua_remove(IntPtr L, int idx);
         [DllImport(LIB)] public static extern void lua_insert(IntPtr L, int idx);
+        [DllImport(LIB)] public static extern void lua_replace(IntPtr L, int idx);
         [DllImport(LIB)] public static extern int lua_type(IntPtr L, int idx);
         [DllImport(LIB, EntryPoint = "lua_isnumber")] static extern int lua_isnumber_(IntPtr L, int idx);
         [DllImport(LIB, EntryPoint = "lua_isstring")] static extern int lua_isstring_(IntPtr L, int idx);

@@ -34,6 +34,8 @@ public class DieFlyEffect : MonoBehaviour
 		if(mCurDistance < 0.05f)
 		{
 			mTransform.position = mTargetPos;
+			// Arrived: the next frame releases the transform.
+			mTempSpeed = 0;
 		}
 		else
 		{

@@ -23,10 +23,15 @@ public class ECChargeBehavior : ECBehavior
     }
     public void SetData(Vector3 vDest, float time, OnBehaviorFinsh onFinish)
     {
-        // A zero or negative time is ignored, and the previous destination and velocity stay.
+        // A zero or negative time is ignored: a charge under way keeps its destination and
+        // velocity, and one that has ended, as a reused one has, stays where the object is.
         if (time <= 0.0f)
         {
             UnityEngine.Debug.LogWarning("Move time can not be 0 !!!!");
+            if (_FinishedTime <= Time.time)
+            {
+                _Destination = m_ECObj.transform.position;
+            }
             return;
         }
         m_onFinish = onFinish;

@@ -37,12 +37,11 @@ public class ECHPArcMoveBehavior : ECHPBehavior
         // The cross product is taken before heights are flattened, and the sign of its y picks the
         // turn direction.
         Vector3 cross = Vector3.Cross(pos - m_vO, vDest - m_vO);
-        if (m_eSubType != BehaviorSubType.StartFly && m_eSubType != BehaviorSubType.Flying)
-        {
-            pos.y = 0;
-            vO.y = 0;
-            vDest.y = 0;
-        }
+        // The host turns about the vertical axis in every subtype, flying too, so the angle and
+        // radius are measured in the horizontal plane.
+        pos.y = 0;
+        vO.y = 0;
+        vDest.y = 0;
 
         float angle = Vector3.Angle(pos - vO, vDest - vO) * Mathf.Deg2Rad;
         // Duration is arc length over speed. A 90 degree arc of radius 4 at speed 2 takes

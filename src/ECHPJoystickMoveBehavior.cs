@@ -34,6 +34,7 @@ public class ECHPJoystickMoveBehavior : ECHPBehavior
         {
             m_eSubType = eSubType;
         }
+        m_fFreefallDur = fFreefallDur;
         m_eFlyUpDown = eFlyUpDown;
         m_onFinish = onFinish;
         m_fSpeed = s;

@@ -34,6 +34,9 @@ public class ECTurnBehavior: ECBehavior
 		//tolerance
 		if ( (vDest.x*vDest.x + vDest.z*vDest.z) <  0.00001f )
 		{
+			// No direction: the next Tick finishes without turning, also for a reused behaviour.
+			_destdir = Vector3.zero;
+			_totaltime = 0.0f;
 			return;
 		}
 

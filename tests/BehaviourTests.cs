@@ -166,6 +166,14 @@ public class BehaviourTests : IDisposable
         Assert.True(worst < 1e-3f, worst.ToString());
         Assert.True(Vector3.Distance(new Vector3(4, 0, 0), c.transform.position) < 0.02f);
         Assert.Equal("64 75 85 96 107 118 127", string.Join(" ", Sent(7).Select(s => s.Split(' ')[2])));
+
+        // Flying 5 above the centre: the same quarter circle, measured in the horizontal plane.
+        c.transform.position = new Vector3(0, 5, 4);
+        b = ECHPArcMoveBehavior.Create();
+        b.ECObj = c;
+        b.SetData(BehaviorSubType.Flying, new Vector3(4, 5, 0), Vector3.zero, 2, Done);
+        Assert.Equal(95, Run(c, b));
+        Assert.True(Vector3.Distance(new Vector3(4, 5, 0), c.transform.position) < 0.02f, c.transform.position.ToString());
     }
 
     [Fact]
@@ -185,6 +193,14 @@ public class BehaviourTests : IDisposable
         c.SetBehavior(null);
         Assert.Same(b, ECHPJoystickMoveBehavior.Create());
         Assert.Equal(new[] { "player_move 0001 0 0 1280 (0.00,0.00,0.00)", "player_move 0001 32 534 1280 (1.89,0.00,1.89)" }, Sent(2));
+
+        // The cached instance falls as long as it is told: 0.5 s, then this frame's 1/30 s.
+        c.transform.position = new Vector3(0, 10, 0);
+        b.ECObj = c;
+        b.SetData(BehaviorSubType.FreeFall, 0.5f, FlyUpDown.None, 5, null);
+        c.SetBehavior(b);
+        Game.Frames(1);
+        Assert.Equal(10 - 4.9f / 30 * (1 + 1 / 30f), c.transform.position.y, 4);
     }
 
     [Fact]

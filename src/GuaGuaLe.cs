@@ -58,7 +58,7 @@ public class GuaGuaLe : MonoBehaviour
 		}
 		else
 		{
-			Debug.LogWarning(mat.shader.name);
+			Debug.LogWarning(mat != null ? mat.shader.name : "GuaGuaLe: no material on " + targetObj.name);
 		}
 
 		//初始化画笔材质
@@ -85,7 +85,8 @@ public class GuaGuaLe : MonoBehaviour
 	public void PaintAt(Vector3 mousePosition, bool continuous = false)
 	{
 		RaycastHit hit;
-		if (!Physics.Raycast(cam.ScreenPointToRay(mousePosition),out hit))
+		// Only the target's own collider is cast against, so other colliders take no strokes.
+		if (!targetObj.collider.Raycast(cam.ScreenPointToRay(mousePosition),out hit,Mathf.Infinity))
 		{
 			// A miss breaks the stroke, so the next hit starts fresh instead of joining across the
 			// gap.

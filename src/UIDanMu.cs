@@ -194,8 +194,8 @@ public class UIDanMu : MonoBehaviour {
 			}
 		}
 		
-		// When every lane is used and none has positive room, lane 0 is returned.
-		return line;
+		// When every lane is used and none has positive room, -1 keeps the message queued.
+		return maxGapX > 0 ? line : -1;
 	}
 
 	int calcLineCenter()

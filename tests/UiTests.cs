@@ -222,6 +222,10 @@ public class UiTests : IDisposable
         gg.brushTexture = new Texture2D(4, 4);
         gg.brushTexture.SetPixels(Enumerable.Range(1, 16).Select(i => new Color(1, 1, 1, i / 16f)).ToArray());
         gg.width = gg.height = 16;
+        // Another collider in front of the card takes no strokes.
+        GameObject front = Go("front");
+        front.transform.position = new Vector3(0.5f, 0, -1);
+        front.AddComponent<MeshCollider>().sharedMesh = quad;
         Game.Frames(1);
         Texture2D mask = (Texture2D)gg.renderer.material.GetTexture("_Blend_Texture");
         Func<int, int, float> a = (x, y) => mask.GetPixel(x, y).a * 16;

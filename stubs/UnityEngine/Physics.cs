@@ -52,7 +52,7 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled = true;
-        internal virtual bool Raycast(Ray ray, float maxDistance, out RaycastHit hit)
+        public virtual bool Raycast(Ray ray, out RaycastHit hit, float maxDistance)
         {
             hit = new RaycastHit();
             return false;
@@ -69,7 +69,7 @@ namespace UnityEngine
     {
         public Mesh sharedMesh;
 
-        internal override bool Raycast(Ray ray, float maxDistance, out RaycastHit hit)
+        public override bool Raycast(Ray ray, out RaycastHit hit, float maxDistance)
         {
             hit = new RaycastHit();
             if (sharedMesh == null)
@@ -156,7 +156,7 @@ namespace UnityEngine
                 foreach (Collider c in root.GetComponentsInChildren<Collider>())
                 {
                     RaycastHit h;
-                    if (c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0 && c.Raycast(ray, maxDistance, out h) && (!found || h.distance < hit.distance))
+                    if (c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0 && c.Raycast(ray, out h, maxDistance) && (!found || h.distance < hit.distance))
                     {
                         hit = h;
                         found = true;

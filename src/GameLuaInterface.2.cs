@@ -517,6 +517,7 @@ public partial class GameLuaInterface {
 			www = new WWW(url,form);
 		} catch(Exception e) {
 			Debug.LogWarning(e.Message);
+			LuaDLL.luaL_unref(L, LuaIndexes.LUA_REGISTRYINDEX, callbackRef);
 			LuaDLL.lua_pushboolean(L, false);
 			return 1;
 		}
@@ -624,6 +625,7 @@ public partial class GameLuaInterface {
 			}
 		} catch(Exception e) {
 			Debug.LogWarning(e.Message);
+			LuaDLL.luaL_unref(L, LuaIndexes.LUA_REGISTRYINDEX, callbackRef);
 			LuaDLL.lua_pushboolean(L, false);
 
 			return 1;
@@ -705,6 +707,7 @@ public partial class GameLuaInterface {
 			www = new WWW(url, form);
 		} catch(Exception e) {
 			Debug.LogWarning(e.Message);
+			LuaDLL.luaL_unref(L, LuaIndexes.LUA_REGISTRYINDEX, callbackRef);
 			LuaDLL.lua_pushboolean(L, false);
 			return 1;
 		}
@@ -764,6 +767,7 @@ public partial class GameLuaInterface {
 		
 		if (!LuaDLL.lua_isfunction(L, 2))
 		{
+			www.Dispose();
 			LuaDLL.lua_pushstring(L, "LoadTexture: #3 param must be function");
 			LuaDLL.lua_error(L);
 			return 0;

@@ -322,7 +322,7 @@ public partial class GameLuaInterface {
     public static int getTextureAssetCacheCount(IntPtr L)
     {
         // The texture predicate is stored in a static field and built only on the first call.
-        var count = AssetUtility.ResourceManager.GetResourceCacheCount(ij ?? (ij = asset => asset is Texture));
+        var count = AssetUtility.ResourceManager.GetResourceCacheCount(m_isTexture ?? (m_isTexture = asset => asset is Texture));
         LuaDLL.lua_pushnumber(L, count);
         return 1;
     }

@@ -9,7 +9,7 @@ public partial class GameLuaInterface
     public delegate void OnEntryDisappear(Vector3 pos);
 
     private static System.Security.Cryptography.MD5 m_md5 = null;
-    private static Func<UnityEngine.Object, bool> ij = null;
+    private static Func<UnityEngine.Object, bool> m_isTexture = null;
 
     // Per-protocol call counts and handling milliseconds, gathered while enabled.
     private static bool m_bProtoStaticEnable = false;

@@ -25,7 +25,7 @@ namespace LuaInterface
 				// lua_error does not return normally, so this return value is never seen by Lua.
 				return 1;
 			}
-			LuaDLL.lua_pushboolean(L, ((TypewriterEffect)obj).isActive);
+			LuaDLL.lua_pushboolean(L, obj.isActive);
 			
 			return 1;
 		}
@@ -66,7 +66,7 @@ namespace LuaInterface
 			}
 			// The int property goes out as a Lua integer, while the float timings below go out as
 			// Lua numbers.
-			LuaDLL.lua_pushinteger(L, ((TypewriterEffect)obj).charsPerSecond);
+			LuaDLL.lua_pushinteger(L, obj.charsPerSecond);
 			return 1;
 		}
 		[MonoPInvokeCallback(typeof(LuaCSFunction))]
@@ -79,7 +79,7 @@ namespace LuaInterface
 				LuaDLL.lua_error(L);
 				return 1;
 			}
-			((TypewriterEffect)obj).charsPerSecond= (int)LuaDLL.lua_tointeger(L, 2);
+			obj.charsPerSecond= LuaDLL.lua_tointeger(L, 2);
 			return 0;
 		}
 		[MonoPInvokeCallback(typeof(LuaCSFunction))]
@@ -92,7 +92,7 @@ namespace LuaInterface
 				LuaDLL.lua_error(L);
 				return 1;
 			}
-			LuaDLL.lua_pushnumber(L, ((TypewriterEffect)obj).fadeInTime);
+			LuaDLL.lua_pushnumber(L, obj.fadeInTime);
 			return 1;
 		}
 		[MonoPInvokeCallback(typeof(LuaCSFunction))]
@@ -105,7 +105,7 @@ namespace LuaInterface
 				LuaDLL.lua_error(L);
 				return 1;
 			}
-			((TypewriterEffect)obj).fadeInTime= (float)LuaDLL.lua_tonumber(L, 2);
+			obj.fadeInTime= (float)LuaDLL.lua_tonumber(L, 2);
 			return 0;
 		}
 		[MonoPInvokeCallback(typeof(LuaCSFunction))]
@@ -118,7 +118,7 @@ namespace LuaInterface
 				LuaDLL.lua_error(L);
 				return 1;
 			}
-			LuaDLL.lua_pushnumber(L, ((TypewriterEffect)obj).delayOnPeriod);
+			LuaDLL.lua_pushnumber(L, obj.delayOnPeriod);
 			return 1;
 		}
 		[MonoPInvokeCallback(typeof(LuaCSFunction))]
@@ -131,7 +131,7 @@ namespace LuaInterface
 				LuaDLL.lua_error(L);
 				return 1;
 			}
-			((TypewriterEffect)obj).delayOnPeriod= (float)LuaDLL.lua_tonumber(L, 2);
+			obj.delayOnPeriod= (float)LuaDLL.lua_tonumber(L, 2);
 			return 0;
 		}
 		[MonoPInvokeCallback(typeof(LuaCSFunction))]
@@ -144,7 +144,7 @@ namespace LuaInterface
 				LuaDLL.lua_error(L);
 				return 1;
 			}
-			LuaDLL.lua_pushnumber(L, ((TypewriterEffect)obj).delayOnNewLine);
+			LuaDLL.lua_pushnumber(L, obj.delayOnNewLine);
 			return 1;
 		}
 		[MonoPInvokeCallback(typeof(LuaCSFunction))]
@@ -157,7 +157,7 @@ namespace LuaInterface
 				LuaDLL.lua_error(L);
 				return 1;
 			}
-			((TypewriterEffect)obj).delayOnNewLine= (float)LuaDLL.lua_tonumber(L, 2);
+			obj.delayOnNewLine= (float)LuaDLL.lua_tonumber(L, 2);
 			return 0;
 		}
 		[MonoPInvokeCallback(typeof(LuaCSFunction))]
@@ -170,13 +170,13 @@ namespace LuaInterface
 				LuaDLL.lua_error(L);
 				return 1;
 			}
-			if(((TypewriterEffect)obj).scrollView == null)
+			if(obj.scrollView == null)
 			{
 				LuaStatic.addGameObject2Lua(L,null,string.Empty);
 				return 1;
 			}
 			
-			LuaStatic.addGameObject2Lua(L,((TypewriterEffect)obj).scrollView, "UIScrollView");
+			LuaStatic.addGameObject2Lua(L,obj.scrollView, "UIScrollView");
 			
 			return 1;
 		}
@@ -193,9 +193,9 @@ namespace LuaInterface
 			// Passing nil clears the scroll view; any other value is cast to UIScrollView and
 			// throws if it is another type.
 			if(!LuaDLL.lua_isnil(L, 2))
-				((TypewriterEffect)obj).scrollView = ((UIScrollView)Funcs.GetObj(L, 2));
+				obj.scrollView = ((UIScrollView)Funcs.GetObj(L, 2));
 			else
-				((TypewriterEffect)obj).scrollView = null;
+				obj.scrollView = null;
 			return 0;
 		}
 		[MonoPInvokeCallback(typeof(LuaCSFunction))]
@@ -208,7 +208,7 @@ namespace LuaInterface
 				LuaDLL.lua_error(L);
 				return 1;
 			}
-			LuaDLL.lua_pushboolean(L, ((TypewriterEffect)obj).keepFullDimensions);
+			LuaDLL.lua_pushboolean(L, obj.keepFullDimensions);
 			return 1;
 		}
 		[MonoPInvokeCallback(typeof(LuaCSFunction))]
@@ -221,7 +221,7 @@ namespace LuaInterface
 				LuaDLL.lua_error(L);
 				return 1;
 			}
-			((TypewriterEffect)obj).keepFullDimensions= LuaDLL.lua_toboolean(L, 2);
+			obj.keepFullDimensions= LuaDLL.lua_toboolean(L, 2);
 			return 0;
 		}
 		[MonoPInvokeCallback(typeof(LuaCSFunction))]
@@ -238,7 +238,7 @@ namespace LuaInterface
 			// holes, so the # length may come out short.
 			int idx = 0;
 			LuaDLL.lua_newtable(L);
-			foreach(EventDelegate val in ((TypewriterEffect)obj).onFinished)
+			foreach(EventDelegate val in obj.onFinished)
 			{
 				if(val==null)
 					LuaStatic.addGameObject2Lua(L,null,string.Empty);
@@ -264,7 +264,7 @@ namespace LuaInterface
 				LuaDLL.lua_error(L);
 				return 1;
 			}
-			((TypewriterEffect)obj).onFinished = new List<EventDelegate>();
+			obj.onFinished = new List<EventDelegate>();
 			// Reading the table with gettable at -2 assumes it stays at slot 2 just below each
 			// pushed key; the value is popped after each read to keep that layout.
 			int __cnt = LuaDLL.lua_objlen(L, 2);
@@ -277,7 +277,7 @@ namespace LuaInterface
 				else
 					val = null;
 				LuaDLL.lua_pop(L, 1);
-				((TypewriterEffect)obj).onFinished.Add(val);
+				obj.onFinished.Add(val);
 			}
 			return 0;
 		}
@@ -291,7 +291,7 @@ namespace LuaInterface
 				LuaDLL.lua_error(L);
 				return 1;
 			}
-			((TypewriterEffect)obj).ResetToBeginning();
+			obj.ResetToBeginning();
 			return 0;
 		}
 		[MonoPInvokeCallback(typeof(LuaCSFunction))]
@@ -304,7 +304,7 @@ namespace LuaInterface
 				LuaDLL.lua_error(L);
 				return 1;
 			}
-			((TypewriterEffect)obj).Finish();
+			obj.Finish();
 			return 0;
 		}
 		[MonoPInvokeCallback(typeof(LuaCSFunction))]

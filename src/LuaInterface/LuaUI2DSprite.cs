@@ -23,13 +23,13 @@ namespace LuaInterface
 				return 1;
 			}
 			// A missing sprite is returned as nil rather than raising an error.
-			if(((UI2DSprite)obj).sprite2D == null)
+			if(obj.sprite2D == null)
 			{
 				LuaStatic.addGameObject2Lua(L,null,string.Empty);
 				return 1;
 			}
 			
-			LuaStatic.addGameObject2Lua(L,((UI2DSprite)obj).sprite2D, "Sprite");
+			LuaStatic.addGameObject2Lua(L,obj.sprite2D, "Sprite");
 			
 			return 1;
 		}
@@ -46,9 +46,9 @@ namespace LuaInterface
 			// Nil clears the sprite; any other value is cast directly and throws if it is not a
 			// UnityEngine.Sprite.
 			if(!LuaDLL.lua_isnil(L, 2))
-				((UI2DSprite)obj).sprite2D = (UnityEngine.Sprite)Funcs.GetObj(L, 2);
+				obj.sprite2D = (UnityEngine.Sprite)Funcs.GetObj(L, 2);
 			else
-				((UI2DSprite)obj).sprite2D = null;
+				obj.sprite2D = null;
 			return 0;
 		}
 		[MonoPInvokeCallback(typeof(LuaCSFunction))]
@@ -61,13 +61,13 @@ namespace LuaInterface
 				LuaDLL.lua_error(L);
 				return 1;
 			}
-			if(((UI2DSprite)obj).material == null)
+			if(obj.material == null)
 			{
 				LuaStatic.addGameObject2Lua(L,null,string.Empty);
 				return 1;
 			}
 			
-			LuaStatic.addGameObject2Lua(L,((UI2DSprite)obj).material, "Material");
+			LuaStatic.addGameObject2Lua(L,obj.material, "Material");
 			
 			return 1;
 		}
@@ -82,9 +82,9 @@ namespace LuaInterface
 				return 1;
 			}
 			if(!LuaDLL.lua_isnil(L, 2))
-				((UI2DSprite)obj).material = (UnityEngine.Material)Funcs.GetObj(L, 2);
+				obj.material = (UnityEngine.Material)Funcs.GetObj(L, 2);
 			else
-				((UI2DSprite)obj).material = null;
+				obj.material = null;
 			return 0;
 		}
 		[MonoPInvokeCallback(typeof(LuaCSFunction))]
@@ -97,13 +97,13 @@ namespace LuaInterface
 				LuaDLL.lua_error(L);
 				return 1;
 			}
-			if(((UI2DSprite)obj).shader == null)
+			if(obj.shader == null)
 			{
 				LuaStatic.addGameObject2Lua(L,null,string.Empty);
 				return 1;
 			}
 			
-			LuaStatic.addGameObject2Lua(L,((UI2DSprite)obj).shader, "Shader");
+			LuaStatic.addGameObject2Lua(L,obj.shader, "Shader");
 			
 			return 1;
 		}
@@ -118,9 +118,9 @@ namespace LuaInterface
 				return 1;
 			}
 			if(!LuaDLL.lua_isnil(L, 2))
-				((UI2DSprite)obj).shader = (UnityEngine.Shader)Funcs.GetObj(L, 2);
+				obj.shader = (UnityEngine.Shader)Funcs.GetObj(L, 2);
 			else
-				((UI2DSprite)obj).shader = null;
+				obj.shader = null;
 			return 0;
 		}
 		[MonoPInvokeCallback(typeof(LuaCSFunction))]
@@ -133,14 +133,14 @@ namespace LuaInterface
 				LuaDLL.lua_error(L);
 				return 1;
 			}
-			if(((UI2DSprite)obj).mainTexture == null)
+			if(obj.mainTexture == null)
 			{
 				LuaStatic.addGameObject2Lua(L,null,string.Empty);
 				return 1;
 			}
 			
 			// Read-only here because only a getter is registered for it.
-			LuaStatic.addGameObject2Lua(L,((UI2DSprite)obj).mainTexture, "Texture");
+			LuaStatic.addGameObject2Lua(L,obj.mainTexture, "Texture");
 			
 			return 1;
 		}
@@ -154,7 +154,7 @@ namespace LuaInterface
 				LuaDLL.lua_error(L);
 				return 1;
 			}
-			LuaDLL.lua_pushboolean(L, ((UI2DSprite)obj).premultipliedAlpha);
+			LuaDLL.lua_pushboolean(L, obj.premultipliedAlpha);
 			return 1;
 		}
 		[MonoPInvokeCallback(typeof(LuaCSFunction))]
@@ -169,7 +169,7 @@ namespace LuaInterface
 			}
 			// The Vector4 is written onto the Lua stack by a helper, so the return count stays at
 			// 1.
-			LuaStatic.WriteVector4ToLua(L, ((UI2DSprite)obj).drawingDimensions);
+			LuaStatic.WriteVector4ToLua(L, obj.drawingDimensions);
 			return 1;
 		}
 		[MonoPInvokeCallback(typeof(LuaCSFunction))]
@@ -182,7 +182,7 @@ namespace LuaInterface
 				LuaDLL.lua_error(L);
 				return 1;
 			}
-			LuaStatic.WriteVector4ToLua(L, ((UI2DSprite)obj).border);
+			LuaStatic.WriteVector4ToLua(L, obj.border);
 			return 1;
 		}
 		[MonoPInvokeCallback(typeof(LuaCSFunction))]
@@ -197,8 +197,8 @@ namespace LuaInterface
 			}
 			// This default value is always overwritten on the next line.
 			UnityEngine.Vector4 v = default(UnityEngine.Vector4);
-			v = (UnityEngine.Vector4)LuaStatic.ReadVector4FromLua(L, 2);
-			((UI2DSprite)obj).border=v;
+			v = LuaStatic.ReadVector4FromLua(L, 2);
+			obj.border=v;
 			return 0;
 		}
 		[MonoPInvokeCallback(typeof(LuaCSFunction))]
@@ -211,7 +211,7 @@ namespace LuaInterface
 				LuaDLL.lua_error(L);
 				return 1;
 			}
-			((UI2DSprite)obj).MakePixelPerfect();
+			obj.MakePixelPerfect();
 			return 0;
 		}
 		[MonoPInvokeCallback(typeof(LuaCSFunction))]

@@ -42,7 +42,7 @@ namespace LuaInterface
 			}
 			// lua_tointeger yields 0 for a non-number argument, so a bad value from script
 			// silently sets the limit to zero rather than failing.
-			OBJ.maxLimit = (System.Int32)LuaDLL.lua_tointeger(L, 2);
+			OBJ.maxLimit = LuaDLL.lua_tointeger(L, 2);
 			return 0;
 		}
 
@@ -70,7 +70,7 @@ namespace LuaInterface
 				LuaDLL.lua_error(L);
 				return 1;
 			}
-			OBJ.gapX = (System.Int32)LuaDLL.lua_tointeger(L, 2);
+			OBJ.gapX = LuaDLL.lua_tointeger(L, 2);
 			return 0;
 		}
 
@@ -98,7 +98,7 @@ namespace LuaInterface
 				LuaDLL.lua_error(L);
 				return 1;
 			}
-			OBJ.gapY = (System.Int32)LuaDLL.lua_tointeger(L, 2);
+			OBJ.gapY = LuaDLL.lua_tointeger(L, 2);
 			return 0;
 		}
 
@@ -385,8 +385,8 @@ namespace LuaInterface
 				LuaDLL.lua_error(L);
 				return 1;
 			}
-			// Values beyond Int32 range are truncated by the cast instead of being rejected.
-			OBJ.skipFrame = (System.Int32)LuaDLL.lua_tointeger(L, 2);
+			// Values beyond Int32 range are truncated by lua_tointeger instead of being rejected.
+			OBJ.skipFrame = LuaDLL.lua_tointeger(L, 2);
 			return 0;
 		}
 

@@ -244,8 +244,8 @@ public class ECHPAutoMoveBehavior : ECHPBehavior
         }
 
         bool turn = false;
-        bool bMoveFinished = false;
-        moveTo.y = this.CheckSetPosHeight(false, moveTo, out bMoveFinished, out oldY, out turn, out bFinished, m_Trans.position.y, timeV, m_fDist, 2.45f);
+        bool bChangeToFreeFall = false;
+        moveTo.y = this.CheckSetPosHeight(false, moveTo, out bChangeToFreeFall, out oldY, out turn, out bFinished, m_Trans.position.y, timeV, m_fDist, 2.45f);
 
         this.SetPos(moveTo);
 		m_vLastPos = moveTo;

@@ -41,8 +41,7 @@ public class ECHPBehavior : ECBehavior
     }
     public override bool Tick(float dt)
     {
-        bool ret = TickInternal(dt);
-        return ret;
+        return TickInternal(dt);
     }
     protected virtual bool TickInternal(float dt)
     {

@@ -231,8 +231,8 @@ public class ECHPJoystickMoveBehavior : ECHPBehavior
         }
 
         int iMask = LayerMask.GetMask(new string[] { "Building" });
-        RaycastHit x1;
-        bool bBlock = Physics.SphereCast(posNext1, ECUtility.s_fPlayerMoveExt, moveDirNor, out x1, fTraceForwardDist, iMask);
+        RaycastHit hit;
+        bool bBlock = Physics.SphereCast(posNext1, ECUtility.s_fPlayerMoveExt, moveDirNor, out hit, fTraceForwardDist, iMask);
         if (bBlock)
         {
             // Reports the position before sliding along a wall, at most once per 0.5 seconds
@@ -244,8 +244,8 @@ public class ECHPJoystickMoveBehavior : ECHPBehavior
             }
             // Removes the part of the move going into the wall; if the slid direction is still
             // blocked the tick does nothing.
-            ClipMoveDir(out moveDirNor, moveDirNor, x1.normal);
-            bBlock = Physics.SphereCast(posNext1, ECUtility.s_fPlayerMoveExt, moveDirNor, out x1, fTraceForwardDist, iMask);
+            ClipMoveDir(out moveDirNor, moveDirNor, hit.normal);
+            bBlock = Physics.SphereCast(posNext1, ECUtility.s_fPlayerMoveExt, moveDirNor, out hit, fTraceForwardDist, iMask);
             if (bBlock)
             {
                 return false;

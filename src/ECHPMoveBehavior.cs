@@ -47,8 +47,7 @@ public class ECHPMoveBehavior : ECHPBehavior
 		m_fSpeed = speed;
 		m_bIsSkillMove = bSkillMove;
 
-		BehaviorSubType tmpSubType = m_eSubType;
-		if( tmpSubType != eSubType )
+		if( m_eSubType != eSubType )
 		{
 			m_eSubType = eSubType;
 		}

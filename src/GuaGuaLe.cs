@@ -50,7 +50,7 @@ public class GuaGuaLe : MonoBehaviour
 		{
 			// The mask size comes from width and height, not from the target's texture; PaintAt
 			// scales UVs to this size.
-			maskTexture = new Texture2D((int)width,(int)height,TextureFormat.Alpha8,false);
+			maskTexture = new Texture2D(width,height,TextureFormat.Alpha8,false);
 			maskTexture.wrapMode = TextureWrapMode.Clamp;
 
 			mat.SetTexture(propertyName,maskTexture);
@@ -106,15 +106,15 @@ public class GuaGuaLe : MonoBehaviour
 		// In continuous mode the stroke from the last center is filled with stamps every pixelStep
 		// pixels, so fast drags leave no gaps. For example, a 10-pixel jump gives ceil(10/3)=4
 		// steps, which is 5 stamps.
-		if (continuous && lastCenterX != -1 && lastCenterX != -1 && HasMoved(centerX,centerY))
+		if (continuous && lastCenterX != -1 && lastCenterY != -1 && HasMoved(centerX,centerY))
 		{
-			int temp = Mathf.Max(Mathf.Abs(lastCenterX - centerX),Mathf.Abs(lastCenterY - centerY));
+			int distance = Mathf.Max(Mathf.Abs(lastCenterX - centerX),Mathf.Abs(lastCenterY - centerY));
 
-			int num = Mathf.CeilToInt((float)temp / pixelStep);
+			int steps = Mathf.CeilToInt((float)distance / pixelStep);
 			
-			for (int i = 0;i<=num;i++)
+			for (int i = 0;i<=steps;i++)
 			{
-				float alpha = (float) i / (float) num;
+				float alpha = (float) i / (float) steps;
 				
 				int x = Mathf.FloorToInt(Mathf.Lerp(lastCenterX,centerX,alpha));
 				int y = Mathf.FloorToInt(Mathf.Lerp (lastCenterY,centerY,alpha));
@@ -138,14 +138,14 @@ public class GuaGuaLe : MonoBehaviour
 	public void MaskAll()
 	{
 		// Alpha 1 everywhere covers the whole card; ShowAll sets 0 to reveal it.
-		maskTexture.SetPixels(PureColors((int)maskTexture.width,(int)maskTexture.height,new Color(1,1,1,1)));
+		maskTexture.SetPixels(PureColors(maskTexture.width,maskTexture.height,new Color(1,1,1,1)));
 		maskTexture.Apply();
 	}
 	
 	//遮罩全关
 	public void ShowAll()
 	{
-		maskTexture.SetPixels(PureColors((int)maskTexture.width,(int)maskTexture.height,new Color(1,1,1,0)));
+		maskTexture.SetPixels(PureColors(maskTexture.width,maskTexture.height,new Color(1,1,1,0)));
 		maskTexture.Apply();
 	}
 

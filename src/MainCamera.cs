@@ -226,9 +226,7 @@ public class MainCamera
             else
             {
                 Vector3 lerpDir = Vector3.Slerp(_targetOffset, towardsDir1, dt * 1.0f);
-                Vector3 pos = transform.position;
-                pos = point + lerpDir;
-                transform.position = pos;
+                transform.position = point + lerpDir;
             }
             transform.LookAt(point);
             _targetOffset = transform.position - point;
@@ -260,7 +258,7 @@ public class MainCamera
                 float angular = Vector3.Angle(initdir, newxzoffsetdir);
                 // Turn speed scales with the sine of the angle, so it is slow near 0 and slowest
                 // near 180; at exactly 180 sin is 0 and the camera does not turn.
-                float sinva = (float)Math.Sin(angular * 0.017453292f);
+                float sinva = (float)Math.Sin(angular * Mathf.Deg2Rad);
                 newxzoffsetdir = Vector3.Slerp(initdir, newxzoffsetdir, sinva * dt * 0.4f);
                 newxzoffsetdir.y = towardsDir1.y;
                 transform.position = point + newxzoffsetdir;
@@ -343,12 +341,10 @@ public class MainCamera
         // Recovers the look-at point from the camera position and the stored offset, so it assumes
         // the offset is in sync with the transform.
         Vector3 prim = transform.position - _targetOffset;
-        Vector3 trans = Vector3.zero;
         if(type == "move")
         {
             _hasmanuallymove = true;
             transform.LookAt(prim);
-            trans = _targetOffset;
             Vector3 newToff = _targetOffset + _targetOffset.normalized * delta;
             float dis = newToff.magnitude;
             // Zoom is limited to an offset length of about 1.5 to 12; a step past the limit is
@@ -363,7 +359,6 @@ public class MainCamera
         {
             _hasmanuallyyaw = true;
             transform.LookAt(prim);
-            trans = _targetOffset;
             transform.RotateAround(prim, Vector3.up,-delta);
             _targetOffset = (transform.position - prim);
             transform.LookAt(prim);
@@ -372,7 +367,6 @@ public class MainCamera
         else if(type == "pitch")
         {
             _hasmanuallypitch = true;
-            trans = _targetOffset;
             transform.LookAt(prim);
             transform.RotateAround(prim, transform.right, -delta);
             Vector3 camdir = transform.forward;
@@ -393,9 +387,9 @@ public class MainCamera
 
         // Scales both defaults by the new distance over the old one, keeping their ratio; e.g.
         // distance 8 to 4 halves both.
-        float xzdis = _targetOffset.magnitude*(_defaultYdistance/_distance);
+        float ydis = _targetOffset.magnitude*(_defaultYdistance/_distance);
         _defaultXZdistance = _targetOffset.magnitude*(_defaultXZdistance/_distance);
-        _defaultYdistance = xzdis;
+        _defaultYdistance = ydis;
         _distance = _targetOffset.magnitude;
         if (_distance < 1.0f)
         {

@@ -84,7 +84,7 @@ public class UIBoundsAnchor : MonoBehaviour
         {
             return;
         }
-        bool ortho = false;
+        bool useCamera = false;
         UIWidget wc = container == null ? null : container.GetComponent<UIWidget>();
         UIPanel pc = container != null || wc != null ? container.GetComponent<UIPanel>() : null;
         if (wc != null)
@@ -140,7 +140,7 @@ public class UIBoundsAnchor : MonoBehaviour
         else if (uiCamera != null)
         {
             // No bounds specified -- use the camera's rect dimensions instead
-            ortho = true;
+            useCamera = true;
             mRect = uiCamera.pixelRect;
         }
         else return;
@@ -186,7 +186,7 @@ public class UIBoundsAnchor : MonoBehaviour
         // on the target.
         v.x -= bl.x;
         v.y -= bl.y;
-        if (ortho)
+        if (useCamera)
         {
             if (uiCamera.orthographic)
             {

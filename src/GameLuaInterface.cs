@@ -83,7 +83,7 @@ public partial class GameLuaInterface{
 					texture2D = obj as UnityEngine.Texture2D;
 					UnityEngine.LightmapData par = new UnityEngine.LightmapData();
 					// Only the far map is filled. The near slot is left null.
-					par.lightmapNear = (UnityEngine.Texture2D)null;
+					par.lightmapNear = null;
 					par.lightmapFar = texture2D;
 					arrLightmapList.Add(par);
 				}
